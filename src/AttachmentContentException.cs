@@ -7,6 +7,12 @@ namespace TinyChat;
 /// </summary>
 public sealed class AttachmentContentException : IOException
 {
+    public AttachmentContentException(ChatNotice notice, Exception? inner = null)
+        : base(ChatLocalization.Format(notice), inner)
+    {
+        Notice = notice;
+    }
+
     /// <summary>
     /// Gets the notice that describes the recoverable failure.
     /// </summary>

@@ -7,7 +7,7 @@ using System.Windows.Forms;
 
 using Microsoft.Extensions.AI;
 
-public class FileAttachmentPreviewPanel : FlowLayoutPanel
+public class FileAttachmentPreviewPanel : FlowLayoutPanel, IChatPresentationControl
 {
     /// <summary>
     /// Unavailable markers are tracked so ApplyPresentation can relabel them once the owner's
@@ -113,7 +113,7 @@ public class FileAttachmentPreviewPanel : FlowLayoutPanel
     /// <summary>
     /// This replaces the localized text set at creation. Only unavailable markers change.
     /// </summary>
-    internal void ApplyPresentation(ChatControl owner)
+    public void ApplyPresentation(ChatControl owner)
     {
         foreach (var preview in _unavailablePreviews)
         {

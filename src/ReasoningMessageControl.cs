@@ -1,0 +1,68 @@
+using Microsoft.Extensions.AI;
+
+namespace TinyChat;
+
+/// <summary>
+/// The model's reasoning behind a Reasoning header that opens the reasoning text.
+/// </summary>
+internal sealed class ReasoningMessageControl : ChatMessageControlBase, IReasoningMessageControl, IChatMessageTruncationControl, IChatPresentationControl
+{
+    private readonly LinkLabel _header = new() { AutoSize = true, LinkBehavior = LinkBehavior.HoverUnderline, Text = ChatLocalization.GetString("Reasoning") };
+    private readonly DetailTextPanel _detail = new(null) { Visible = false };
+    private bool _allowExpand = true;
+    private int _maximumDetailTextLength = DetailTextTruncation.DEFAULT_MAXIMUM_LENGTH;
+    private int _maximumDetailTextLines = DetailTextTruncation.DEFAULT_MAXIMUM_LINES;
+
+    internal ReasoningMessageControl(IChatMessage message)
+        : base(message)
+    {
+        Controls.Add(_header);
+        Controls.Add(_detail);
+        _header.LinkClicked += (_, _) => ChangeLayout(() => _detail.Visible = AllowExpand && !_detail.Visible);
+        UpdateDisplay();
+    }
+
+    public bool AllowExpand
+    {
+        get => _allowExpand;
+        set
+        {
+            _allowExpand = value;
+            RefreshMessageDisplay();
+        }
+    }
+
+    public int MaximumDetailTextLength
+    {
+        get => _maximumDetailTextLength;
+        set
+        {
+            _maximumDetailTextLength = value;
+            RefreshMessageDisplay();
+        }
+    }
+
+    public int MaximumDetailTextLines
+    {
+        get => _maximumDetailTextLines;
+        set
+        {
+            _maximumDetailTextLines = value;
+            RefreshMessageDisplay();
+        }
+    }
+
+    public void ApplyPresentation(ChatControl owner)
+    {
+        _header.Text = owner.DisplayTexts.Reasoning;
+        RefreshMessageDisplay();
+    }
+
+    protected override void UpdateDisplay()
+    {
+        var contents = (Message.Content as AIMessageContent)?.Contents ?? [];
+        _header.LinkArea = new LinkArea(0, AllowExpand ? _header.Text.Length : 0);
+        _detail.Visible &= AllowExpand;
+        _detail.SetText(string.Join(Environment.NewLine, contents.OfType<TextReasoningContent>().Select(content => content.Text)), MaximumDetailTextLength, MaximumDetailTextLines);
+    }
+}
