@@ -65,11 +65,12 @@ internal sealed class ChatMessageHistoryControl : FlowLayoutPanel, IChatMessageH
     }
 
     /// <summary>
-    /// A message control is as wide as the view less its margins; its height follows its content.
+    /// A message control is as wide as the view less its margins and room for the vertical scroll
+    /// bar, so no horizontal one appears; its height follows its content.
     /// </summary>
     private void FitWidth(Control control)
     {
-        var width = Math.Max(1, ClientSize.Width - Padding.Horizontal - control.Margin.Horizontal);
+        var width = Math.Max(1, Width - SystemInformation.VerticalScrollBarWidth - Padding.Horizontal - control.Margin.Horizontal);
         control.MaximumSize = new Size(width, 0);
         control.MinimumSize = new Size(width, 0);
     }
