@@ -84,10 +84,13 @@ internal sealed class FunctionCallMessageControl : ChatMessageControlBase, IFunc
         _details.Visible &= AllowExpand;
         _arguments.SetText(JsonSerializer.Serialize(content.FunctionCall.Arguments, AIJsonUtilities.DefaultOptions), MaximumDetailTextLength, MaximumDetailTextLines);
         _result.Visible = content.Result is not null;
-        if (content.Result is { } result && !ReferenceEquals(result, _shownResult))
+        if (content.Result is not { } result)
+            return;
+
+        _result.SetText(result.Result as string ?? JsonSerializer.Serialize(result.Result, AIJsonUtilities.DefaultOptions), MaximumDetailTextLength, MaximumDetailTextLines);
+        if (!ReferenceEquals(result, _shownResult))
         {
             _shownResult = result;
-            _result.SetText(result.Result as string ?? JsonSerializer.Serialize(result.Result, AIJsonUtilities.DefaultOptions), MaximumDetailTextLength, MaximumDetailTextLines);
             _preview?.Dispose();
             _preview = AIMessageContent.FromDisplayResult(result.Result) is { } files && FileAttachmentPreviewPanel.HasAttachments(files)
                 ? new FileAttachmentPreviewPanel(files)

@@ -13,11 +13,11 @@ public class AttachmentPasteTests : IDisposable
         var input = (IChatAttachmentInputControl)ui.Chat.InputControl;
         var inputHeight = ui.Chat.SplitContainerControl.SplitterPosition;
 
-        Paste(ui, Files(File("notes.txt", "some notes")));
+        ui.Paste(Files(File("notes.txt", "some notes")));
         using var bitmap = new Bitmap(4, 4);
         var bitmapData = new DataObject();
         bitmapData.SetData(DataFormats.Bitmap, bitmap);
-        Paste(ui, bitmapData);
+        ui.Paste(bitmapData);
 
         Assert.Equal(["text/plain", "image/png"], input.PendingAttachments.Select(file => file.MediaType));
         Assert.Equal(2, TestUi.Find<AttachmentCard>((Control)input).Count());
@@ -31,9 +31,9 @@ public class AttachmentPasteTests : IDisposable
         ui.Chat.MaximumAttachmentSize = 5;
         ui.Chat.AttachmentContentProviders.Insert(0, new FailingProvider());
 
-        Paste(ui, Files(File("big.txt", "too large"), File("data.bin", "\0\u0001"), File("bad.doc", "x")));
+        ui.Paste(Files(File("big.txt", "too large"), File("data.bin", "\0\u0001"), File("bad.doc", "x")));
         ui.Chat.AllowAttachments = false;
-        Paste(ui, Files(File("off.txt", "x")));
+        ui.Paste(Files(File("off.txt", "x")));
 
         var notices = NoticeTexts(ui);
         Assert.Contains("big.txt is larger than the limit of 5 bytes.", notices);
@@ -52,7 +52,7 @@ public class AttachmentPasteTests : IDisposable
         ChatNotice? raised = null;
         ui.Chat.NoticeRaised += (_, e) => (raised, e.Handled) = (e.Notice, true);
 
-        Paste(ui, Files(File("off.txt", "x")));
+        ui.Paste(Files(File("off.txt", "x")));
 
         Assert.Equal(ChatNoticeCode.AttachmentsDisabled, raised?.Code);
         Assert.Empty(NoticeTexts(ui));
@@ -63,7 +63,7 @@ public class AttachmentPasteTests : IDisposable
     {
         using var ui = new TestUi();
         var input = (IChatAttachmentInputControl)ui.Chat.InputControl;
-        Paste(ui, Files(File("data.bin", "\0\u0001"), File("keep.txt", "x")));
+        ui.Paste(Files(File("data.bin", "\0\u0001"), File("keep.txt", "x")));
         Assert.Single(NoticeTexts(ui));
 
         var card = TestUi.Find<AttachmentCard>((Control)input).Single(card => card.Attachment.Name == "data.bin");
@@ -71,13 +71,6 @@ public class AttachmentPasteTests : IDisposable
 
         Assert.Equal(["keep.txt"], input.PendingAttachments.Select(file => file.Name));
         Assert.Empty(NoticeTexts(ui));
-    }
-
-    private static void Paste(TestUi ui, IDataObject data)
-    {
-        var paste = typeof(ChatInputControl).GetField("AttachmentPasteRequested", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)!;
-        ((EventHandler<AttachmentPasteRequestedEventArgs>)paste.GetValue(ui.Chat.InputControl)!).Invoke(ui.Chat.InputControl, new AttachmentPasteRequestedEventArgs(data));
-        TestUi.Pump();
     }
 
     private static IEnumerable<string> NoticeTexts(TestUi ui)

@@ -25,10 +25,22 @@ internal sealed class TestUi : IDisposable
 
     internal TextBox Editor => Find<TextBox>(Chat).Single();
 
+    internal Button SendButton => Find<Button>((Control)Chat.InputControl).Single(button => button.Dock == DockStyle.Right);
+
     internal void Send(string text)
     {
         Editor.Text = text;
-        Find<Button>((Control)Chat.InputControl).Single(button => button.Dock == DockStyle.Right).PerformClick();
+        SendButton.PerformClick();
+        Pump();
+    }
+
+    /// <summary>
+    /// Raises the input's paste request with data built by the test, not the desktop clipboard.
+    /// </summary>
+    internal void Paste(IDataObject data)
+    {
+        var paste = typeof(ChatInputControl).GetField("AttachmentPasteRequested", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)!;
+        ((EventHandler<AttachmentPasteRequestedEventArgs>)paste.GetValue(Chat.InputControl)!).Invoke(Chat.InputControl, new AttachmentPasteRequestedEventArgs(data));
         Pump();
     }
 
