@@ -296,7 +296,6 @@ public class ChatControl : UserControl
         }
         catch (Exception ex)
         {
-            EndSegment();
             var notice = new ChatNotice(ChatNoticeCode.GeneralError, Exception: ex);
             if (!RaiseNotice(notice))
                 AddMessage(AssistantSender, new ChatNoticeMessageContent(notice));
@@ -412,7 +411,6 @@ public class ChatControl : UserControl
         if (_segmentControl is null)
             return;
 
-        _replyUpdate.Flush();
         (_segmentControl as IChatMessageRefreshControl)?.RefreshMessageDisplay();
         _segmentControl.SetIsReceivingStream(false);
         _segmentControl = null;
