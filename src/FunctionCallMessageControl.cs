@@ -8,7 +8,7 @@ namespace TinyChat;
 /// A tool call as a header with its status, approve and reject buttons while approval is
 /// pending, and details with the arguments, the result and any files in the result.
 /// </summary>
-internal sealed class FunctionCallMessageControl : ChatMessageControlBase, IFunctionCallMessageControl, IChatMessageTruncationControl
+internal sealed class FunctionCallMessageControl : DetailMessageControl, IFunctionCallMessageControl
 {
     private readonly FlowLayoutPanel _headerRow = new() { AutoSize = true, WrapContents = false, Margin = Padding.Empty };
     private readonly LinkLabel _header = new() { AutoSize = true, UseMnemonic = false, LinkBehavior = LinkBehavior.HoverUnderline };
@@ -20,9 +20,6 @@ internal sealed class FunctionCallMessageControl : ChatMessageControlBase, IFunc
     private FunctionCallMessageContent? _content;
     private FunctionResultContent? _shownResult;
     private FileAttachmentPreviewPanel? _preview;
-    private bool _allowExpand = true;
-    private int _maximumDetailTextLength = DetailTextTruncation.DEFAULT_MAXIMUM_LENGTH;
-    private int _maximumDetailTextLines = DetailTextTruncation.DEFAULT_MAXIMUM_LINES;
 
     internal FunctionCallMessageControl(IChatMessage message)
         : base(message)
@@ -35,36 +32,6 @@ internal sealed class FunctionCallMessageControl : ChatMessageControlBase, IFunc
         _approve.Click += (_, _) => Decide(ToolApprovalState.Approved);
         _reject.Click += (_, _) => Decide(ToolApprovalState.Rejected);
         UpdateDisplay();
-    }
-
-    public bool AllowExpand
-    {
-        get => _allowExpand;
-        set
-        {
-            _allowExpand = value;
-            RefreshMessageDisplay();
-        }
-    }
-
-    public int MaximumDetailTextLength
-    {
-        get => _maximumDetailTextLength;
-        set
-        {
-            _maximumDetailTextLength = value;
-            RefreshMessageDisplay();
-        }
-    }
-
-    public int MaximumDetailTextLines
-    {
-        get => _maximumDetailTextLines;
-        set
-        {
-            _maximumDetailTextLines = value;
-            RefreshMessageDisplay();
-        }
     }
 
     protected override void UpdateDisplay()

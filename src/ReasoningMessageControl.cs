@@ -5,13 +5,10 @@ namespace TinyChat;
 /// <summary>
 /// The model's reasoning behind a Reasoning header that opens the reasoning text.
 /// </summary>
-internal sealed class ReasoningMessageControl : ChatMessageControlBase, IReasoningMessageControl, IChatMessageTruncationControl, IChatPresentationControl
+internal sealed class ReasoningMessageControl : DetailMessageControl, IReasoningMessageControl, IChatPresentationControl
 {
     private readonly LinkLabel _header = new() { AutoSize = true, LinkBehavior = LinkBehavior.HoverUnderline, Text = ChatLocalization.GetString("Reasoning") };
     private readonly DetailTextPanel _detail = new(null) { Visible = false };
-    private bool _allowExpand = true;
-    private int _maximumDetailTextLength = DetailTextTruncation.DEFAULT_MAXIMUM_LENGTH;
-    private int _maximumDetailTextLines = DetailTextTruncation.DEFAULT_MAXIMUM_LINES;
 
     internal ReasoningMessageControl(IChatMessage message)
         : base(message)
@@ -20,36 +17,6 @@ internal sealed class ReasoningMessageControl : ChatMessageControlBase, IReasoni
         Controls.Add(_detail);
         _header.LinkClicked += (_, _) => ChangeLayout(() => _detail.Visible = AllowExpand && !_detail.Visible);
         UpdateDisplay();
-    }
-
-    public bool AllowExpand
-    {
-        get => _allowExpand;
-        set
-        {
-            _allowExpand = value;
-            RefreshMessageDisplay();
-        }
-    }
-
-    public int MaximumDetailTextLength
-    {
-        get => _maximumDetailTextLength;
-        set
-        {
-            _maximumDetailTextLength = value;
-            RefreshMessageDisplay();
-        }
-    }
-
-    public int MaximumDetailTextLines
-    {
-        get => _maximumDetailTextLines;
-        set
-        {
-            _maximumDetailTextLines = value;
-            RefreshMessageDisplay();
-        }
     }
 
     public void ApplyPresentation(ChatControl owner)
