@@ -20,7 +20,6 @@ public class ChatControl : UserControl
     private readonly CoalescedUiUpdate _replyUpdate;
     private IMessageFormatter? _messageFormatter;
     private CancellationTokenSource? _cancellation;
-    private ChatEntry? _segment;
     private IChatMessageControl? _segmentControl;
     private List<AIContent> _segmentContents = [];
     private bool _awaitingApprovals;
@@ -386,12 +385,11 @@ public class ChatControl : UserControl
     private void AppendToSegment(AIContent content)
     {
         var isReasoning = content is TextReasoningContent;
-        if (_segment is null || _segmentContents[0] is TextReasoningContent != isReasoning)
+        if (_segmentControl is null || _segmentContents[0] is TextReasoningContent != isReasoning)
         {
             EndSegment();
             _segmentContents = [content];
             _segmentControl = AddMessage(AssistantSender, new AIMessageContent(_segmentContents));
-            _segment = (ChatEntry)_messages[^1];
             _segmentControl.SetIsReceivingStream(true);
             return;
         }
@@ -403,7 +401,7 @@ public class ChatControl : UserControl
             _segmentContents[^1] = new TextReasoningContent(reasoning.Text + moreReasoning.Text);
         else
             _segmentContents.Add(content);
-        _segment.Content = new AIMessageContent(_segmentContents);
+        ((ChatEntry)_segmentControl.Message).Content = new AIMessageContent(_segmentContents);
     }
 
     private void EndSegment()
@@ -414,7 +412,6 @@ public class ChatControl : UserControl
         (_segmentControl as IChatMessageRefreshControl)?.RefreshMessageDisplay();
         _segmentControl.SetIsReceivingStream(false);
         _segmentControl = null;
-        _segment = null;
     }
 
     private FunctionCallMessageContent? FindFunctionCall(string callId)

@@ -14,6 +14,7 @@ internal sealed class ChatMessageControl : ChatMessageControlBase, IChatMessageF
     private readonly IReadOnlyList<ChatMessageAction> _messageActions;
     private IMessageFormatter? _messageFormatter;
     private FileAttachmentPreviewPanel? _preview;
+    private IChatMessageContent? _previewContent;
 
     internal ChatMessageControl(IChatMessage message, IReadOnlyList<ChatMessageAction> actions)
         : base(message)
@@ -22,6 +23,7 @@ internal sealed class ChatMessageControl : ChatMessageControlBase, IChatMessageF
         Controls.Add(_text);
         Controls.Add(_actions);
         UpdateDisplay();
+        CreateActionButtons();
     }
 
     public IMessageFormatter? MessageFormatter
@@ -30,6 +32,7 @@ internal sealed class ChatMessageControl : ChatMessageControlBase, IChatMessageF
         set
         {
             _messageFormatter = value;
+            CreateActionButtons();
             RefreshMessageDisplay();
         }
     }
@@ -39,6 +42,11 @@ internal sealed class ChatMessageControl : ChatMessageControlBase, IChatMessageF
         var content = Message.Content;
         _text.Text = MessageFormatter?.Format(content) ?? content.Content?.ToString() ?? string.Empty;
 
+        // The files change only with the content, so streamed text does not rebuild them.
+        if (ReferenceEquals(content, _previewContent))
+            return;
+
+        _previewContent = content;
         var preview = content switch
         {
             FileAttachmentMessageContent { Attachments.Count: > 0 } files => new FileAttachmentPreviewPanel(files),
@@ -53,7 +61,13 @@ internal sealed class ChatMessageControl : ChatMessageControlBase, IChatMessageF
             Controls.SetChildIndex(preview, Controls.IndexOf(_actions));
             ChatControl.ApplyOwnerPresentation(preview);
         }
+    }
 
+    /// <summary>
+    /// CopyFormatted is offered only while a formatter is set.
+    /// </summary>
+    private void CreateActionButtons()
+    {
         foreach (Control button in _actions.Controls.Cast<Control>().ToList())
             button.Dispose();
         foreach (var action in _messageActions.Where(action => action.Kind != ChatMessageActionKind.CopyFormatted || MessageFormatter is not null))
