@@ -76,10 +76,10 @@ internal sealed class ChatNoticeControl : FlowLayoutPanel, IChatMessageControl, 
                 var text = ChatLocalization.IncludeException(
                     _localize(content.Notice),
                     content.Notice);
-                // When the notice has a non-default code, the row shows only the file name and the
-                // full localized text moves to the tooltip and accessible name.
+                // When the notice has a non-default code and a file name, the row shows only the file
+                // name and the full localized text moves to the tooltip and accessible name.
                 _text.Text = content.Notice.Code != default
-                    ? content.Notice.FileName ?? string.Empty
+                    ? content.Notice.FileName ?? text
                     : text;
                 AccessibleName = text;
                 _icon.AccessibleName = text;

@@ -43,6 +43,12 @@ internal sealed class CoalescedUiUpdate
             else
             {
                 Interlocked.Exchange(ref _pending, 1);
+                // The handle may have been created since the check above, after HandleCreated
+                // found nothing pending: then the update is posted.
+                if (_owner.IsHandleCreated && Interlocked.Exchange(ref _pending, 0) is not 0)
+                {
+                    Queue();
+                }
             }
 
             return;

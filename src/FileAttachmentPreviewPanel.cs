@@ -142,9 +142,14 @@ public class FileAttachmentPreviewPanel : FlowLayoutPanel, IChatPresentationCont
                 SizeMode = PictureBoxSizeMode.Zoom,
                 BorderStyle = BorderStyle.FixedSingle
             };
-            // The load is asynchronous. Whatever image arrives is disposed with the picture box.
+            // The load is asynchronous. The image that arrives is disposed with the picture box; the
+            // loading and error images are PictureBox's shared defaults and stay.
             picture.LoadAsync(content.Uri.AbsoluteUri);
-            picture.Disposed += (_, _) => picture.Image?.Dispose();
+            picture.Disposed += (_, _) =>
+            {
+                if (picture.Image != picture.InitialImage && picture.Image != picture.ErrorImage)
+                    picture.Image?.Dispose();
+            };
             preview = picture;
         }
         else

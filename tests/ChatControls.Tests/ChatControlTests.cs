@@ -61,6 +61,8 @@ public class ChatControlTests
 
         Assert.IsType<ChatNoticeControl>(notice);
         Assert.Equal("Broken: " + Environment.NewLine + "disk full", TestUi.Find<Label>(notice).Single().Text);
+        var unnamed = (Control)ui.Chat.AddMessage(ui.Chat.AssistantSender, new ChatNoticeMessageContent(new ChatNotice(ChatNoticeCode.AttachmentsDisabled)));
+        Assert.Equal(" was not attached: attachments are turned off.", TestUi.Find<Label>(unnamed).Single().Text);
         var headers = TestUi.Find<ChatMessageControl>((Control)ui.Chat.MessageHistoryControl)
             .Select(control => TestUi.Find<Label>(control).First().Visible).ToList();
         Assert.Equal([true, true], headers);
