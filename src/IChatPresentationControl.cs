@@ -1,8 +1,8 @@
 namespace TinyChat;
 
 /// <summary>
-/// Implemented by controls that derive their appearance from
-/// <see cref="ChatPresentationOptions"/> when <see cref="ChatControl.ApplyPresentation"/> is
+/// Implemented by controls that derive their appearance from the owner's display texts and
+/// attachment appearance when <see cref="ChatControl.ApplyPresentation()"/> is
 /// called. Lets <see cref="ChatControl"/> push a new presentation down its entire control tree
 /// without naming each control type.
 /// </summary>
