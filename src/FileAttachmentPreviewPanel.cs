@@ -51,8 +51,7 @@ public class FileAttachmentPreviewPanel : FlowLayoutPanel, IChatPresentationCont
         // attachments. Any other scheme adds no control at all.
         foreach (var uriContent in content.Contents.OfType<UriContent>())
         {
-            string scheme = uriContent.Uri.Scheme;
-            if (scheme is "https" or "http")
+            if (uriContent.Uri.Scheme is "https" or "http")
             {
                 this.Controls.Add(CreateUriPreview(uriContent));
                 continue;
